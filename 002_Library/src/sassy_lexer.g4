@@ -76,6 +76,7 @@ RIGHT_BRACE : '}' ;
 
 NUMBER : [0-9]+ ('.' [0-9]+)? ;
 STRING : '"' (ESCAPE | ~["\\\r\n])* '"' ;
+// A field name in back quotes, where a bare word can't spell it.
 QUOTED_NAME : '`' (ESCAPE | ~[`\\\r\n])* '`' ;
 VARIABLE : '$' NAME ;
 ELEMENT : NAME ;

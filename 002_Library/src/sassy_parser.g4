@@ -172,7 +172,9 @@ indexer
     | '[' '*' ']'                               # map_indexer
     ;
 
-// Earlier alternatives bind tighter.
+// Earlier alternatives bind tighter. Each labelled alternative is a level of its own, so of two
+// operators of one usual level the earlier binds tighter: `a / b * c` is `(a / b) * c`, and
+// `a * b / c` is `a * (b / c)`, the same number.
 expression
     : '(' expression ')'                                    # sub_sub_expression
     | value                                                 # value_reference
@@ -187,8 +189,8 @@ expression
     | '-' expression                                        # negative
     | '+' expression                                        # positive
     | 'not' expression                                      # not
-    | expression '*' expression                             # multiplication
     | expression '/' expression                             # division
+    | expression '*' expression                             # multiplication
     | expression '%' expression                             # remainder
     | expression '-' expression                             # subtraction
     | expression '+' expression                             # addition

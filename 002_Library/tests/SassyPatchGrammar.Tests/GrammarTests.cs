@@ -57,6 +57,8 @@ public class GrammarTests
     [InlineData("a or b and c", typeof(sassy_parser.OrContext), typeof(sassy_parser.AndContext))]
     [InlineData("a == b < c", typeof(sassy_parser.Equal_toContext), typeof(sassy_parser.Lesser_thanContext))]
     [InlineData("a and b != c", typeof(sassy_parser.AndContext), typeof(sassy_parser.Not_equal_toContext))]
+    [InlineData("a - b + c", typeof(sassy_parser.AdditionContext), typeof(sassy_parser.Local_variable_referenceContext))]
+    [InlineData("a / b * c", typeof(sassy_parser.MultiplicationContext), typeof(sassy_parser.Local_variable_referenceContext))]
     [InlineData("a < b - c", typeof(sassy_parser.Lesser_thanContext), typeof(sassy_parser.SubtractionContext))]
     [InlineData("a - -b[0]", typeof(sassy_parser.SubtractionContext), typeof(sassy_parser.NegativeContext))]
     [InlineData("a if b else c or d", typeof(sassy_parser.TernaryContext), typeof(sassy_parser.OrContext))]
