@@ -4,8 +4,9 @@ using System.IO;
 namespace PeakyLanguage {
     public static class LanguageSettings {
         public static string ReadLanguage(string dir) {
-            string file = dir == null ? null : Path.Combine(dir, "Config.cfg");
-            if (file == null || !File.Exists(file)) return "en";
+            if (dir == null) return "en";
+            string file = Path.Combine(dir, "Config.cfg");
+            if (!File.Exists(file)) return "en";
             foreach (string line in File.ReadAllLines(file)) {
                 string v = line.Trim();
                 if (v.StartsWith("Language=", StringComparison.OrdinalIgnoreCase)) {
