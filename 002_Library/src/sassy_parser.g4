@@ -172,9 +172,10 @@ indexer
     | '[' '*' ']'                               # map_indexer
     ;
 
-// Earlier alternatives bind tighter. Each labelled alternative is a level of its own, so of two
-// operators of one usual level the earlier binds tighter: `a / b * c` is `(a / b) * c`, and
-// `a * b / c` is `a * (b / c)`, the same number.
+// Earlier alternatives bind tighter. ANTLR gives each alternative from `member_call` on a level of
+// its own, numbered from 1 at `ternary` upwards; `{Precpred(Context, n)}?<p=n>` also puts an
+// operator at n, the level of the last operator of its usual level, so that operators of one usual
+// level bind left to right: `a % b * c` is `(a % b) * c`.
 expression
     : '(' expression ')'                                    # sub_sub_expression
     | value                                                 # value_reference
@@ -189,16 +190,16 @@ expression
     | '-' expression                                        # negative
     | '+' expression                                        # positive
     | 'not' expression                                      # not
-    | expression '/' expression                             # division
-    | expression '*' expression                             # multiplication
+    | expression {Precpred(Context, 12)}?<p=12> '/' expression    # division
+    | expression {Precpred(Context, 12)}?<p=12> '*' expression    # multiplication
     | expression '%' expression                             # remainder
-    | expression '-' expression                             # subtraction
+    | expression {Precpred(Context, 10)}?<p=10> '-' expression    # subtraction
     | expression '+' expression                             # addition
-    | expression '<' expression                             # lesser_than
-    | expression '<=' expression                            # lesser_than_equal
-    | expression '>' expression                             # greater_than
+    | expression {Precpred(Context, 6)}?<p=6> '<' expression     # lesser_than
+    | expression {Precpred(Context, 6)}?<p=6> '<=' expression    # lesser_than_equal
+    | expression {Precpred(Context, 6)}?<p=6> '>' expression     # greater_than
     | expression '>=' expression                            # greater_than_equal
-    | expression '==' expression                            # equal_to
+    | expression {Precpred(Context, 4)}?<p=4> '==' expression    # equal_to
     | expression '!=' expression                            # not_equal_to
     | expression 'and' expression                           # and
     | expression 'or' expression                            # or

@@ -76,6 +76,7 @@ namespace PeakyLauncherFix {
 
         public static int ReadCount(string file) {
             int n = 1;
+            if (!File.Exists(file)) return n;
             foreach (string line in File.ReadAllLines(file)) {
                 string v = line.Trim();
                 if (v.StartsWith("NumberOfInstances=", StringComparison.OrdinalIgnoreCase))

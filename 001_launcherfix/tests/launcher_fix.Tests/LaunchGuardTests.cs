@@ -26,6 +26,7 @@ namespace PeakyLauncherFix.Tests {
         public void ReadCountReadsTheNumberOfInstancesAndDefaultsToOne() {
             Assert.Equal(3, LaunchGuard.ReadCount(Config("Width=800", "NumberOfInstances=3")));
             Assert.Equal(1, LaunchGuard.ReadCount(Config("Width=800")));
+            Assert.Equal(1, LaunchGuard.ReadCount(Path.Combine(dir, "Missing.cfg")));
             Assert.True(LaunchGuard.Fits(2, 3));
             Assert.False(LaunchGuard.Fits(0, 0));
         }
